@@ -87,13 +87,24 @@ namespace VideoCaptureApp
             // Does nothing when no recording is active, including after StopRecording.
             if (ffmpegStream == null) return;
             BitmapData data = frame.LockBits(new Rectangle(0, 0, frame.Width, frame.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-            // Whole stride rows are copied. At 640x480 the stride is 1920, giving 921600 bytes per
-            // frame.
-            int bytes = Math.Abs(data.Stride) * data.Height;
-            byte[] buffer = new byte[bytes];
-            Marshal.Copy(data.Scan0, buffer, 0, bytes);
-            ffmpegStream.Write(buffer, 0, bytes);
-            frame.UnlockBits(data);
+            try
+            {
+                // Only width * 3 bytes of each row are copied, leaving out the stride padding. At
+                // 640x480 that gives 921600 bytes per frame.
+                int rowBytes = data.Width * 3;
+                int bytes = rowBytes * data.Height;
+                byte[] buffer = new byte[bytes];
+                for (int y = 0; y < data.Height; y++)
+                {
+                    Marshal.Copy(data.Scan0 + y * data.Stride, buffer, y * rowBytes, rowBytes);
+                }
+                ffmpegStream.Write(buffer, 0, bytes);
+            }
+            finally
+            {
+                // Unlocked even if the write fails, so the frame stays usable.
+                frame.UnlockBits(data);
+            }
         }
 
         public static void StopRecording()

@@ -48,6 +48,22 @@ namespace VideoCaptureApp.Tests
             }
         }
 
+        // Decodes the first frame of the clip to a PNG and loads it.
+        private static Bitmap FirstFrame(string file)
+        {
+            string png = file + ".png";
+            ProcessStartInfo info = new ProcessStartInfo("ffmpeg",
+                $"-v error -y -i \"{file}\" -frames:v 1 \"{png}\"")
+            {
+                UseShellExecute = false
+            };
+            using (Process p = Process.Start(info))
+            {
+                p.WaitForExit();
+            }
+            return new Bitmap(png);
+        }
+
         [Theory]
         [InlineData("mp4", "h264")]
         [InlineData("avi", "mpeg4")]
@@ -82,6 +98,28 @@ namespace VideoCaptureApp.Tests
             WriteFrames(2, 160, 120);
 
             Assert.Equal("h264,160,120,3", Probe(file));
+        }
+
+        [Fact]
+        public void FrameWithPaddedRowsIsNotSkewed()
+        {
+            // 150 * 3 bytes is not a multiple of 4, so each locked row carries padding.
+            string file = NewPath("mp4");
+            FFmpegHelper.StartRecording(file, 150, 120, 10);
+            using (Bitmap frame = new Bitmap(150, 120))
+            using (Graphics g = Graphics.FromImage(frame))
+            {
+                g.Clear(Color.Black);
+                g.FillRectangle(Brushes.White, 0, 0, 30, 120);
+                FFmpegHelper.WriteFrame(frame);
+            }
+            FFmpegHelper.StopRecording();
+
+            using (Bitmap decoded = FirstFrame(file))
+            {
+                Assert.True(decoded.GetPixel(5, 119).G > 200);
+                Assert.True(decoded.GetPixel(100, 60).G < 50);
+            }
         }
     }
 }
