@@ -33,7 +33,7 @@ namespace VideoCaptureApp
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
-                CreateNoWindow = true   //  ĐÃ ẨN CONSOLE
+                CreateNoWindow = true
             };
             ffmpegProcess.Start();
             ffmpegStream = ffmpegProcess.StandardInput.BaseStream;
